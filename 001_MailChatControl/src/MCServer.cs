@@ -401,7 +401,7 @@ namespace MailChatControl
         /// <summary>
         /// 聊天-创建聊天记录
         /// </summary>
-        private static string CHAT_CREATE_CHAT_HISTORY = CURRENT_SERVER + "//edm2/chat_create_history";
+        private static string CHAT_CREATE_CHAT_HISTORY = CURRENT_SERVER + "/edm2/chat_create_history";
 
         /// <summary>
         /// 聊天-获取聊天记录
@@ -1144,7 +1144,7 @@ namespace MailChatControl
 
             var mssResult = UserValidateEIS(strMail, strPassword) as MCServerResult;
 
-            return mssResult as MCServerResult<string>;
+            return new MCServerResult<string>(mssResult);
         }
 
         /// <summary>
@@ -3014,7 +3014,7 @@ namespace MailChatControl
 
             if (joResult["result"] != null)
             {
-                mcssResult.Result = JsonConvert.DeserializeObject<T>(joResult["result"].ToString());
+                mcssResult.Result = joResult["result"].Get<T>();
             }
 
             return mcssResult;
