@@ -179,7 +179,7 @@ handlers["chat_create_group"] = r =>
     if (r["gid"] == "0")
     {
         if (r["name"] == "") return Fail("name");
-        var created = new Group { gid = (state.Groups.Count + 1).ToString(), name = r["name"], owner = me };
+        var created = new Group { gid = (++state.LastGroupId).ToString(), name = r["name"], owner = me };
         state.Groups[created.gid] = created;
         AddMembers(created, r.List("memebers").Prepend(me), me);
         Post(created, me, created.name);
@@ -382,8 +382,8 @@ handlers["chat_netdisk_is_user"] = WithDisk((r, disk, path) => Ok());
 handlers["chat_netdisk_auto_login"] = WithDisk((r, disk, path) => Ok(null, $"{r.Http.Scheme}://{r.Http.Host}/netdisk/{Uri.EscapeDataString(r["mail"])}?token={r["token"]}"));
 handlers["chat_netdisk_create_path"] = WithDisk((r, disk, path) =>
 {
-    if (path == "" || (Parent(path) != "" && !(disk.TryGetValue(Parent(path), out var p) && p.is_dir))) return Fail("path");
     if (path.Split('/').Length > 8) return Fail("depth", "at most 8 levels");
+    if (path == "" || (Parent(path) != "" && !(disk.TryGetValue(Parent(path), out var p) && p.is_dir))) return Fail("path");
     if (disk.ContainsKey(path)) return Fail("exists", "already there");
     disk[path] = new DiskEntry { name = path[(path.LastIndexOf('/') + 1)..], path = path, is_dir = true };
     return Ok();
@@ -488,6 +488,7 @@ class State
     public Dictionary<string, User> Users = new(StringComparer.OrdinalIgnoreCase);
     public Dictionary<int, Job> Jobs = [];
     public Dictionary<string, Group> Groups = [];
+    public long LastGroupId;
     public Dictionary<string, List<Message>> Messages = [];
     public long LastMessageId;
     public Dictionary<string, History> Histories = [];
