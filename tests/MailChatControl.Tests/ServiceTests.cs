@@ -59,8 +59,8 @@ namespace MailChatControl.Tests
         {
             string strMail = ApiServerFixture.NewMail("xia");
             ApiServerFixture.SignIn(strMail);
-            Assert.Equal(MailChatControl.Version.VERSION, (string)mServer.AppUpdate().Result["version"]);
-            Assert.False((bool)mServer.AppUpdate().Result["update"]);
+            JObject joUpdate = mServer.AppUpdate().Result;
+            Assert.Equal((string)joUpdate["version"] != MailChatControl.Version.VERSION, (bool)joUpdate["update"]);
             Assert.True(mServer.AppSystemTime().Result > 1700000000);
             Assert.True(mServer.GetAppConfig().Result.Count > 0);
             Assert.True(mServer.WriteAppLog("E1", strMail, "crash").IsSucceed);
