@@ -37,7 +37,7 @@ namespace MailChatControl
         /// <summary>
         /// 正式服务器
         /// </summary>
-        public static string API_SERVER = "http://wx.api.edm.zenratra.net";
+        public static string API_SERVER = "https://wx.api.edm.zenratra.net";
 
         #region API列表
 
@@ -1307,13 +1307,17 @@ namespace MailChatControl
             {
                 return GetRemoteJson(strURL, 20, false, dicParameter);
             });
+            if ("error" == mssResult.Message)
+            {
+                return new MCServerResult<string>(mssResult.AsyncResult());
+            }
 
             var joResult = JObject.Parse(mssResult.Message);
             var mcssResult = ParseResult<JObject>(joResult);
 
             //设置聊天记录ID到对象里面
             MCServerResult<string> mcsrResult = new MCServerResult<string>(mssResult.AsyncResult());
-            mcsrResult.Result = mcssResult.Result["id"].ToString();
+            mcsrResult.Result = mcssResult.Result?["id"].ToString();
             return mcsrResult;
         }
 
@@ -1333,6 +1337,10 @@ namespace MailChatControl
             {
                 return GetRemoteJson(strURL, 20, true, dicParameter);
             });
+            if ("error" == mssResult.Message)
+            {
+                return new MCServerResult<JObject>(mssResult.AsyncResult());
+            }
 
             var joResult = JObject.Parse(mssResult.Message);
             var mcssResult = ParseResult<JObject>(joResult);
@@ -1649,6 +1657,7 @@ namespace MailChatControl
             dicParameter.Add("cid", "");
             dicParameter.Add("sort", (blnOrderAsc ? "asc" : "desc"));
             dicParameter.Add("time_min", lonMin.ToString());
+            dicParameter.Add("time_max", lonMax.ToString());
 
             switch (mcmtType)
             {
@@ -1709,6 +1718,7 @@ namespace MailChatControl
             dicParameter.Add("cid", "");
             dicParameter.Add("sort", (blnOrderAsc ? "asc" : "desc"));
             dicParameter.Add("time_min", lonMin.ToString());
+            dicParameter.Add("time_max", lonMax.ToString());
 
             switch (mcmtType)
             {
@@ -1838,6 +1848,10 @@ namespace MailChatControl
             {
                 return GetRemoteJson(strURL, true, dicParameter);
             });
+            if ("error" == mssResult.Message)
+            {
+                return false;
+            }
 
             var joResult = JObject.Parse(mssResult.Message);
             var mcssResult = ParseResult<JObject>(joResult);
@@ -1894,6 +1908,10 @@ namespace MailChatControl
             {
                 return GetRemoteJson(strURL, true, dicParameter);
             });
+            if ("error" == mssResult.Message)
+            {
+                return false;
+            }
 
             var joResult = JObject.Parse(mssResult.Message);
             var mcssResult = ParseResult<JObject>(joResult);
@@ -1951,6 +1969,10 @@ namespace MailChatControl
             {
                 return GetRemoteJson(strURL, true, dicParameter);
             });
+            if ("error" == mssResult.Message)
+            {
+                return false;
+            }
 
             var joResult = JObject.Parse(mssResult.Message);
             var mcssResult = ParseResult<JObject>(joResult);
@@ -3028,7 +3050,7 @@ namespace MailChatControl
             MCServerResult<T1, T2> mcssResult = new MCServerResult<T1, T2>();
 
             ParseResult(joResult, mcssResult);
-            if (joResult["result"] != null)
+            if (joResult["result1"] != null && joResult["result2"] != null)
             {
                 mcssResult.Result1 = JsonConvert.DeserializeObject<T1>(joResult["result1"].ToString());
                 mcssResult.Result2 = JsonConvert.DeserializeObject<T2>(joResult["result2"].ToString());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using MailChatControl;
 using Tools;
 
@@ -19,6 +20,7 @@ namespace MailChatControl.Example
                 Console.WriteLine("usage: MailChatControl.Example.exe <mail> <password>");
                 return 2;
             }
+            WebRequest.RegisterPrefix(MCServer.API_SERVER, new StandInRequestCreator());
             string strMail = args[0];
             MCServer mcsServer = MCServer.Instance;
 

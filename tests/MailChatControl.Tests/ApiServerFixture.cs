@@ -12,10 +12,16 @@ namespace MailChatControl.Tests
 {
     /// <summary>
     /// Starts the built stand-in (stubs/ApiServer) on a free loopback port and sends .NET's default
-    /// proxy there, so MCServer's fixed host reaches it; stops it at the end.
+    /// proxy there, so MCServer's fixed host reaches it; stops it at the end. The stand-in speaks plain
+    /// HTTP, so MCServer's https requests to its host are sent on as http.
     /// </summary>
     public class ApiServerFixture : IDisposable
     {
+        /// <summary>
+        /// The last request that MCServer made to its API host, as MCServer made it.
+        /// </summary>
+        public static Uri LastApiUri;
+
         private readonly Process mProcess;
 
         public ApiServerFixture()
@@ -36,6 +42,7 @@ namespace MailChatControl.Tests
             string strUrl = "http://127.0.0.1:" + inPort;
             mProcess = Process.Start(new ProcessStartInfo("dotnet", "\"" + strDll + "\" --urls " + strUrl) { UseShellExecute = false });
             WebRequest.DefaultWebProxy = new WebProxy(strUrl, false);
+            WebRequest.RegisterPrefix(MCServer.API_SERVER, new StandInRequestCreator());
 
             for (int iTry = 0; ; iTry++)
             {
@@ -68,6 +75,32 @@ namespace MailChatControl.Tests
         public static string NewMail(string strUser)
         {
             return strUser + "@" + Guid.NewGuid().ToString("N").Substring(0, 12) + ".test";
+        }
+
+        /// <summary>
+        /// Runs acAction while no server answers: the default proxy points at a closed port.
+        /// </summary>
+        public static void WithoutServer(Action acAction)
+        {
+            IWebProxy iwpSaved = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1", false);
+            try
+            {
+                acAction();
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = iwpSaved;
+            }
+        }
+
+        private class StandInRequestCreator : IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri)
+            {
+                LastApiUri = uri;
+                return WebRequest.CreateHttp(new UriBuilder(uri) { Scheme = "http", Port = -1 }.Uri);
+            }
         }
 
         public void Dispose()

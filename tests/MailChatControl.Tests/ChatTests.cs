@@ -74,6 +74,13 @@ namespace MailChatControl.Tests
             Assert.Equal("names", (string)mcsrHistory.Result["summary"]);
             Assert.Equal("first", (string)mcsrHistory.Result["messages"].Single()["content"]);
             Assert.Equal("id", mServer.ChatGetHistory("999999").Error);
+            ApiServerFixture.WithoutServer(() =>
+            {
+                Assert.False(mServer.ChatCreateHostory(strGid, "names", listIds).IsSucceed);
+                Assert.False(mServer.ChatGetHistory(mcsrCreated.Result).IsSucceed);
+            });
+            Mail.Info.user_info.token = "unknown";
+            Assert.Equal("token", mServer.ChatCreateHostory(strGid, "names", listIds).Error);
         }
     }
 }

@@ -41,6 +41,12 @@ namespace MailChatControl.Tests
                 Assert.Equal(bytContent, File.ReadAllBytes(strSaved));
                 File.Delete(strSaved);
                 Assert.False(mServer.ChatDownloadFile("unknown", strSaved, null));
+                ApiServerFixture.WithoutServer(() =>
+                {
+                    Assert.False(mServer.ChatDownloadFile((string)mcsrFile.Result["remote_path"], strSaved, null));
+                    Assert.False(mServer.ChatDownloadImage(strImage, strSaved, null));
+                    Assert.False(mServer.ChatDownloadAvatar(strAvatar, strSaved, null));
+                });
 
                 var mcsrAvatar = mServer.MailSetAvatar(strPath);
                 Assert.True(mcsrAvatar.IsSucceed);

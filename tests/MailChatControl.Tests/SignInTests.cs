@@ -14,6 +14,7 @@ namespace MailChatControl.Tests
         {
             string strMail = ApiServerFixture.NewMail("ann");
             ApiServerFixture.SignIn(strMail);
+            Assert.Equal("https", ApiServerFixture.LastApiUri.Scheme);
             Assert.Equal(strMail, Mail.Info.mail);
             Assert.NotEmpty(Mail.Info.user_info.token);
 
