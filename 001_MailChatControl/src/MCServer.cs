@@ -1583,6 +1583,10 @@ namespace MailChatControl
             {
                 return GetRemoteJson(strURL, true, dicParameter);
             });
+            if ("error" == mcssRestlt.Message)
+            {
+                return mcssRestlt.AsyncResult();
+            }
 
             var mcssResult = ParseResult(JObject.Parse(mcssRestlt.Message));
             return mcssResult;

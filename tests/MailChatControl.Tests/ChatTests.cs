@@ -40,6 +40,7 @@ namespace MailChatControl.Tests
 
             Assert.True(mServer.ChatReset(MCContactType.群, strGid).IsSucceed);
             Assert.True(mServer.ChatSetTop(MCContactType.群, strGid, true).IsSucceed);
+            ApiServerFixture.WithoutServer(() => Assert.False(mServer.ChatSetTop(MCContactType.群, strGid, false).IsSucceed));
             Assert.Equal(new[] { strGid }, mServer.ChatTopic().Result);
             jtChat = mServer.ChatGetChats(0).Result["chats"].First(x => (string)x["id"] == strGid);
             Assert.Equal(0, (int)jtChat["unread"]);
