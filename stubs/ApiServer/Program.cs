@@ -1,4 +1,4 @@
-// Stand-in for the remote API server that MCServer (001_MailChatControl) calls: it cannot be had here.
+// Stand-in for the remote API server that MCServer (MailChatControl) calls: it cannot be had here.
 // It answers each /edm2/... path MCServer names, as shared/standin-api.md designs it, and serves stored
 // uploads at GET /files/{key}. All state is in memory; every answer is computed from the request and
 // from what earlier requests stored. Start: dotnet run --project stubs/ApiServer -- --urls http://127.0.0.1:8765
