@@ -525,8 +525,7 @@ namespace MailChatControl
                 return true;
             });
 
-            JObject joReturn = msdResult;
-            return new MCNetDiskResult(joReturn);
+            return new MCNetDiskResult(msdResult);
         }
         /// <summary>
         /// 获取网盘所有
@@ -548,8 +547,7 @@ namespace MailChatControl
                 return true;
             });
 
-            JObject joReturn = msdResult;
-            return new MCNetDiskResult(joReturn);
+            return new MCNetDiskResult(msdResult);
         }
 
         /// <summary>
@@ -574,8 +572,7 @@ namespace MailChatControl
                 return true;
             });
 
-            JObject joReturn = msdResult;
-            return new MCNetDiskResult(joReturn);
+            return new MCNetDiskResult(msdResult);
         }
 
         /// <summary>
@@ -1142,7 +1139,7 @@ namespace MailChatControl
             dicParameter.Put("mail", strMail);
             dicParameter.Put("password", strPassword);
 
-            var mssResult = UserValidateEIS(strMail, strPassword) as MCServerResult;
+            var mssResult = UserValidateEIS(strMail, strPassword);
 
             return new MCServerResult<string>(mssResult);
         }
@@ -1579,16 +1576,16 @@ namespace MailChatControl
             dicParameter.Add("id", strId);
             dicParameter.Add("top", blnIsTop ? "1" : "0");
 
-            var mcssRestlt = ForRunReturnCheckJson(() =>
+            var mssResult = ForRunReturnCheckJson(() =>
             {
                 return GetRemoteJson(strURL, true, dicParameter);
             });
-            if ("error" == mcssRestlt.Message)
+            if ("error" == mssResult.Message)
             {
-                return mcssRestlt.AsyncResult();
+                return mssResult.AsyncResult();
             }
 
-            var mcssResult = ParseResult(JObject.Parse(mcssRestlt.Message));
+            var mcssResult = ParseResult(JObject.Parse(mssResult.Message));
             return mcssResult;
         }
 
@@ -2412,12 +2409,11 @@ namespace MailChatControl
             return ForRunReturnCheck(funFunction, funCheck, 10);
         }
 
-        private T ForRunReturnCheck<T>(FuncDelegate<T> funFunction, FuncDelegate<bool, T> funCheck, int timeout)
+        private T ForRunReturnCheck<T>(FuncDelegate<T> funFunction, FuncDelegate<bool, T> funCheck, int tries)
         {
             T tReturn = default(T);
 
-            int counter = timeout;
-            for (int iIndex = 0; iIndex < counter; iIndex++)
+            for (int iIndex = 0; iIndex < tries; iIndex++)
             {
                 tReturn = funFunction();
                 var result = funCheck(tReturn);
